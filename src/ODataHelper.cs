@@ -16,10 +16,17 @@ namespace OMSDataHelper
                 if (strDateFrom != String.Empty && strDateTo != String.Empty)
                 {
                     // These defaults are overwritten by TryParseExact even when parsing fails, so
-                    // an unparseable date becomes DateTime.MinValue, not ten days ahead.
+                    // an unparseable date becomes DateTime.MinValue, not ten days ahead; such a date
+                    // is answered with "Invalid Date" before any query.
                     DateTime dtFrom = DateTime.Now.AddDays(10), dtTo = DateTime.Now.AddDays(10);
-                    DateTime.TryParseExact(strDateFrom, "ddMMyyyy", null, System.Globalization.DateTimeStyles.None, out dtFrom);
-                    DateTime.TryParseExact(strDateTo, "ddMMyyyy", null, System.Globalization.DateTimeStyles.None, out dtTo);
+                    Boolean blnValidDates = DateTime.TryParseExact(strDateFrom, "ddMMyyyy", null, System.Globalization.DateTimeStyles.None, out dtFrom);
+                    blnValidDates &= DateTime.TryParseExact(strDateTo, "ddMMyyyy", null, System.Globalization.DateTimeStyles.None, out dtTo);
+                    if (!blnValidDates)
+                    {
+                        objOrderlist.success = "false";
+                        objOrderlist.error_message = "Invalid Date";
+                        return objOrderlist;
+                    }
 
                     using (var dbhelper = new OMSGoldDataHelper())
                     {

@@ -26,12 +26,12 @@ public class ODataHelperTests
     }
 
     [Fact]
-    public void Orders_UnparseableDate_GivesTheErrorText()
+    public void Orders_UnparseableDate_GivesInvalidDate()
     {
         OrderList objList = ODataHelper.GetOMSOrder("GC1001", "32132026", "31032026");
 
         Assert.Equal("false", objList.success);
-        Assert.Contains("SqlDateTime overflow", objList.error_message);
+        Assert.Equal("Invalid Date", objList.error_message);
         Assert.Empty(objList.data);
     }
 
