@@ -147,7 +147,7 @@ namespace OMSDataHelper
                             {
                                 String strImages = dr.GetString(dr.GetOrdinal("Images"));
                                 List<images> oMKModelImages = new List<images>();
-                                oMKModelImages = GetImageFromMXL(strImages, intOrderTypeId);
+                                oMKModelImages = GetImageFromXML(strImages, intOrderTypeId);
                                 if (oMKModelImages != null)
                                 {
                                     // Only the first image is used as the item's design link.
@@ -195,7 +195,7 @@ namespace OMSDataHelper
         /// Turns the stored image fragment into URLs; returns null for an empty string or any parse
         /// error, and an empty list when no Images nodes exist.
         /// </summary>
-        private List<images> GetImageFromMXL(String strXMLdata, int intOrderTypeId)
+        private List<images> GetImageFromXML(String strXMLdata, int intOrderTypeId)
         {
             try
             {
