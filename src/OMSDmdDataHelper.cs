@@ -53,7 +53,7 @@ namespace OMSDataHelper
                     // Each optional column is read only when not NULL; a NULL leaves the field
                     // null in the result.
                     if (!dr.IsDBNull(dr.GetOrdinal("Order_Id")))
-                        objord.order_id = dr.GetString(dr.GetOrdinal("Order_Id")).ToString();
+                        objord.order_id = dr.GetString(dr.GetOrdinal("Order_Id"));
 
                     if (!dr.IsDBNull(dr.GetOrdinal("order_date")))
                         objord.order_date = dr.GetDateTime(dr.GetOrdinal("order_date")).ToString("dd-MM-yyyy");

@@ -129,7 +129,7 @@ namespace OMSDataHelper
                         objOrdItem.item_weight = dr.GetDecimal(dr.GetOrdinal("Weight")).ToString();                   
 
                     if (!dr.IsDBNull(dr.GetOrdinal("SubTypeName")))
-                        objOrdItem.item_name = dr.GetString(dr.GetOrdinal("SubTypeName")).ToString();
+                        objOrdItem.item_name = dr.GetString(dr.GetOrdinal("SubTypeName"));
 
                     // OrderTypeId and Images are optional in the result set; GetOrdinal would
                     // throw for a column that is not present.
@@ -146,8 +146,7 @@ namespace OMSDataHelper
                         if (!dr.IsDBNull(dr.GetOrdinal("Images")))
                             {
                                 String strImages = dr.GetString(dr.GetOrdinal("Images"));
-                                List<images> oMKModelImages = new List<images>();
-                                oMKModelImages = GetImageFromXML(strImages, intOrderTypeId);
+                                List<images> oMKModelImages = GetImageFromXML(strImages, intOrderTypeId);
                                 if (oMKModelImages != null)
                                 {
                                     // Only the first image is used as the item's design link.
