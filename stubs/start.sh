@@ -5,6 +5,9 @@ set -euo pipefail
 export PGOPTIONS="-c client_min_messages=warning"
 cd "$(dirname "$0")"
 command -v pg_ctlcluster >/dev/null || { apt-get update -qq && apt-get install -y -qq postgresql >/dev/null; }
+# A server killed with an earlier session leaves its socket lock behind, naming a PID that another
+# process may hold by now, and PostgreSQL would refuse to start.
+pgrep -x postgres >/dev/null || rm -f /var/run/postgresql/.s.PGSQL.*.lock
 service postgresql start >/dev/null
 su postgres -c "psql -qtAc \"SELECT 1 FROM pg_roles WHERE rolname = 'root'\"" | grep -q 1 ||
     su postgres -c "psql -qc 'CREATE ROLE root SUPERUSER LOGIN'"
